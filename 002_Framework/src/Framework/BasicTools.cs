@@ -1,0 +1,9 @@
+namespace Framework
+{
+	public class BasicTools
+	{
+		public BasicTools()
+		{
+		}
+	}
+}
