@@ -155,9 +155,6 @@ namespace Framework
 			// Load the xml file
 			XmlTextReader reader = new XmlTextReader(OnlineUpdate.strUpdateURL);
 			reader.XmlResolver = null;
-			XmlDocument doc = new XmlDocument();
-			// Load the xml data
-			doc.Load(reader);
 
 			if (reader == null)
 			{

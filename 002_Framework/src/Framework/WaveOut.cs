@@ -160,7 +160,7 @@ namespace Framework
 			WAVHEADER header = new WAVHEADER();
 
 			header.lHeaderTag		= 1179011410;// "RIFF" 
-			header.lFileLength		= buffer.Length+44-7;
+			header.lFileLength		= buffer.Length+44-8;
 			header.lHeaderTag2		= 1163280727;// WAVE"
 			header.lHeaderTag3		= 544501094; // "fmt"
 			header.lFMTSize			= 16;
