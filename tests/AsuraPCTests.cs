@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
+using System.Threading.Tasks;
 using Asura;
 using Framework;
 using Xunit;
@@ -132,6 +133,19 @@ namespace Tests
             File.WriteAllBytes(path, Plain(10));
             Assert.False(pc.Load(path));
             Assert.Equal(AsuraPC.AsuraLoadStatus.Unknown, pc.loadStatus);
+
+            // A size of 0 in the RSFL chunk (at 36) or in the unknown chunk (at 130) is a corrupt
+            // chunk too, and must not send the walk back to the same chunk.
+            foreach (int at in new[] { 36, 130 })
+            {
+                byte[] damaged = Plain();
+                Array.Clear(damaged, at, 4);
+                File.WriteAllBytes(path, damaged);
+                Task<bool> load = Task.Run(() => pc.Load(path));
+                Assert.True(load.Wait(10000));
+                Assert.False(load.Result);
+                Assert.Equal(AsuraPC.AsuraLoadStatus.Unknown, pc.loadStatus);
+            }
             File.Delete(path);
         }
     }

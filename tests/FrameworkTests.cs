@@ -40,6 +40,11 @@ namespace Tests
 			byte[] data = { 0, 1, 2, 255 };
 			File.WriteAllBytes(path, data);
 			Assert.Equal(MD5.EncodeBytes(data), MD5.EncodeFile(path));
+			// A file that another writer holds open is hashed as well.
+			using (FileStream writer = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite))
+			{
+				Assert.Equal(MD5.EncodeBytes(data), MD5.EncodeFile(path));
+			}
 			File.Delete(path);
 			Assert.Equal(string.Empty, MD5.EncodeFile(path));
 		}

@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using Framework;
 using Xunit;
@@ -32,6 +34,21 @@ namespace Tests
 			byte[] pcm = { 0, 1, 2, 3, 250, 251, 252, 253 };
 			WaveOut.PlayWav(1, 16, 8000, pcm);
 			Assert.Equal(pcm, File.ReadAllBytes("waveout.raw"));
+
+			// Once played, the buffer is no longer pinned and can be collected.
+			WeakReference played = Play();
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			GC.Collect();
+			Assert.False(played.IsAlive);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static WeakReference Play()
+		{
+			byte[] pcm = new byte[64];
+			WaveOut.PlayWav(1, 16, 8000, pcm);
+			return (new WeakReference(pcm));
 		}
 	}
 }

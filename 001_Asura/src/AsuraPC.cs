@@ -200,7 +200,12 @@ namespace Asura
                             RSFL = (AsuraRSFL)Marshal.PtrToStructure(pinnedPacket.AddrOfPinnedObject(), typeof(AsuraRSFL));
                             pinnedPacket.Free();
                             // The 4-byte signature and the 16-byte struct are already consumed,
-                            // hence the 20. A chunk size of 64 skips the remaining 44 bytes.
+                            // hence the 20. A chunk size of 64 skips the remaining 44 bytes; one
+                            // below 20 would not move past the chunk and means a corrupt chunk.
+                            if (RSFL.sizeThisChunk < 20)
+                            {
+                                throw new InvalidDataException("Invalid chunk size at position " + readPosition);
+                            }
                             br.BaseStream.Seek(RSFL.sizeThisChunk - 20, SeekOrigin.Current);
                             break;
                         case SigRSCF:
@@ -256,7 +261,12 @@ namespace Asura
                             int dataSize = br.ReadInt32();
                             // The signature and this size field (8 bytes) have already been read.
                             // The seek therefore assumes dataSize is measured from the chunk
-                            // start, and it relies on that to land on the next chunk.
+                            // start, and it relies on that to land on the next chunk. A size below
+                            // those 8 bytes means a corrupt chunk.
+                            if (dataSize < 8)
+                            {
+                                throw new InvalidDataException("Invalid chunk size at position " + readPosition);
+                            }
                             br.BaseStream.Seek(dataSize - 8, SeekOrigin.Current);
                             break;
                     }
@@ -281,6 +291,10 @@ namespace Asura
                 if (br != null)
                 {
                     br.Close();
+                }
+                if (bw != null)
+                {
+                    bw.Close();
                 }
             }
         }

@@ -13,7 +13,7 @@ public class MD5
 			return (string.Empty);
 		}
 		string hash = string.Empty;
-		BinaryReader br = new BinaryReader(File.Open(strFilename, FileMode.Open));
+		BinaryReader br = new BinaryReader(File.Open(strFilename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
 		try
 		{
 			// Get the size of the file
@@ -51,6 +51,7 @@ public class MD5
 		{
 			MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
 			byte[] hash = md5.ComputeHash(bytes);
+			md5.Dispose();
 			string result = "";
 			foreach (byte num in hash)
 			{

@@ -50,7 +50,7 @@ namespace Framework
 				if(fLength.Equals(length) == false)
 				{
 					// ahh we got an error
-					new Exception("");
+					throw new Exception("");
 				}
 			}
 			catch(Exception ee)

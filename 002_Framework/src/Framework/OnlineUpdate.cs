@@ -41,7 +41,7 @@ namespace Framework
 			}
 		} // OnlineUpdateInformation
 
-		public static string strUpdateURL = "http://www.updates.example/downloads/software.xml";
+		public static string strUpdateURL = "https://www.updates.example/downloads/software.xml";
 
 		public static OnlineUpdateResult IsUpdate(string strAppName, Version curVersion)
 		{
@@ -67,6 +67,7 @@ namespace Framework
 			catch (Exception xe)
 			{
 				Console.WriteLine(xe.Message);
+				reader.Close();
 				return (new OnlineUpdateResult(true, false, "", "", "", null));
 			}
 
@@ -207,7 +208,7 @@ namespace Framework
 			}
 			if (curVersion.CompareTo(newVersion) < 0)
 			{
-				return (new OnlineUpdateResult(false, true, strURL, strDescription, "", new Version()));
+				return (new OnlineUpdateResult(false, true, strURL, strDescription, "", newVersion));
 			}
 			return (new OnlineUpdateResult(false, false, strURL, strDescription, "", new Version()));
 		}

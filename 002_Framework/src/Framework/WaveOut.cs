@@ -174,14 +174,16 @@ namespace Framework
 			header.lDataSize		= buffer.Length; 
 
 			// Open the output file
-			System.IO.BinaryWriter bw = new System.IO.BinaryWriter(System.IO.File.OpenWrite(strFileName));
+			System.IO.BinaryWriter bw = new System.IO.BinaryWriter(System.IO.File.Create(strFileName));
 			// Get the size of the header for the object
 			int size = Marshal.SizeOf(typeof(WAVHEADER));
 			// Create our bytes array based on that size
 			byte[] headerBuffer = new byte[size];
 			// Copy header object into buffer
-			IntPtr ptr = GCHandle.Alloc(header, GCHandleType.Pinned).AddrOfPinnedObject();
+			GCHandle hHeader = GCHandle.Alloc(header, GCHandleType.Pinned);
+			IntPtr ptr = hHeader.AddrOfPinnedObject();
 			Marshal.Copy(ptr, headerBuffer, 0, size);
+			hHeader.Free();
 			// Write it to the file
 			bw.BaseStream.Write(headerBuffer, 0, headerBuffer.Length);
 			// Write the array to the file
@@ -231,7 +233,8 @@ namespace Framework
 			}
     
 			// Fill in the header information
-			WaveHeader.lpData			=  GCHandle.Alloc(buffer, GCHandleType.Pinned).AddrOfPinnedObject();
+			GCHandle hBuffer			= GCHandle.Alloc(buffer, GCHandleType.Pinned);
+			WaveHeader.lpData			= hBuffer.AddrOfPinnedObject();
 			WaveHeader.dwBufferLength	= buffer.Length;
 			WaveHeader.dwFlags			= 0;
 			WaveHeader.dwLoops			= 0;
@@ -239,12 +242,16 @@ namespace Framework
 			// Prepare the wave header
 			if(waveOutPrepareHeader(hWaveOut, ref WaveHeader, (uint)Marshal.SizeOf(WaveHeader)) != MMSYSERR.NOERROR)
 			{
+				waveOutClose(hWaveOut);
+				hBuffer.Free();
 				return;
 			}
 
 			// Play the sound
 			if(waveOutWrite(hWaveOut, ref WaveHeader, (uint)Marshal.SizeOf(WaveHeader)) != MMSYSERR.NOERROR)
 			{
+				waveOutClose(hWaveOut);
+				hBuffer.Free();
 				return;
 			}
 			// Wait until we are done playing
@@ -254,6 +261,7 @@ namespace Framework
 			}
 
 			waveOutClose(hWaveOut);
+			hBuffer.Free();
 		}
 	}
 }
