@@ -31,8 +31,8 @@ namespace Tests
             bw.Write(data);
         }
 
-        // A plain archive in the layout that AsuraPC.cs documents.
-        private static byte[] Plain(int firstChunkSize = 0)
+        // A plain archive in the layout that AsuraPC.cs documents; the sizes damage it when given.
+        private static byte[] Plain(int firstChunkSize = 0, int rsflSize = 28, int unknownSize = 20)
         {
             MemoryStream ms = new MemoryStream();
             BinaryWriter bw = new BinaryWriter(ms);
@@ -40,13 +40,13 @@ namespace Tests
             Sig(bw, "FNFO");
             bw.Write(new byte[20]);
             Sig(bw, "RSFL");
-            bw.Write(28);
+            bw.Write(rsflSize);
             bw.Write(new byte[12 + 8]);
             Rscf(bw, "gfx\\one.tga", new byte[] { 1, 2, 3, 4, 5 }, firstChunkSize);
             Sig(bw, "ASTS");
             bw.Write(new byte[16]);
             Sig(bw, "XXXX");
-            bw.Write(20);
+            bw.Write(unknownSize);
             bw.Write(new byte[12]);
             Rscf(bw, "two.wav", Encoding.ASCII.GetBytes("second lump"));
             bw.Write(new byte[7]);
@@ -134,12 +134,10 @@ namespace Tests
             Assert.False(pc.Load(path));
             Assert.Equal(AsuraPC.AsuraLoadStatus.Unknown, pc.loadStatus);
 
-            // A size of 0 in the RSFL chunk (at 36) or in the unknown chunk (at 130) is a corrupt
-            // chunk too, and must not send the walk back to the same chunk.
-            foreach (int at in new[] { 36, 130 })
+            // A size of 0 in the RSFL chunk or in the unknown chunk is a corrupt chunk too, and
+            // must not send the walk back to the same chunk.
+            foreach (byte[] damaged in new[] { Plain(rsflSize: 0), Plain(unknownSize: 0) })
             {
-                byte[] damaged = Plain();
-                Array.Clear(damaged, at, 4);
                 File.WriteAllBytes(path, damaged);
                 Task<bool> load = Task.Run(() => pc.Load(path));
                 Assert.True(load.Wait(10000));
