@@ -95,7 +95,7 @@ namespace Framework
 						foreach(XmlNode node in appNode.SelectSingleNode("Releases").ChildNodes)
 						{
 							string curDescription = "";
-							Version curVersion2 = new Version();
+							Version releaseVersion = new Version();
 							
 							if (node["Description"] != null)
 							{
@@ -104,10 +104,10 @@ namespace Framework
 							
 							if (node["Version"] != null)
 							{
-								curVersion2 = new Version(node["Version"].InnerText);
+								releaseVersion = new Version(node["Version"].InnerText);
 							}
 							// Add the item to the list
-							release.Add(new OnlineUpdateInformation(curDescription, curVersion2));
+							release.Add(new OnlineUpdateInformation(curDescription, releaseVersion));
 						}
 					}
 				}
@@ -124,8 +124,7 @@ namespace Framework
 			{
 				if ((item != null) && (item.version != null))
 				{
-					int temp = curVersion.CompareTo(item.version);
-					if (temp < 0)
+					if (curVersion.CompareTo(item.version) < 0)
 					{
 						strDescription = item.description;
 						newVersion = item.version;
