@@ -209,11 +209,10 @@ namespace Asura
                             br.BaseStream.Seek(RSFL.sizeThisChunk - 20, SeekOrigin.Current);
                             break;
                         case SigRSCF:
-                            AsuraRSCF RSCF = new AsuraRSCF();
                             b = new byte[Marshal.SizeOf(typeof(AsuraRSCF))];
                             br.Read(b, 0, b.Length);
                             pinnedPacket = GCHandle.Alloc(b, GCHandleType.Pinned);
-                            RSCF = (AsuraRSCF)Marshal.PtrToStructure(pinnedPacket.AddrOfPinnedObject(), typeof(AsuraRSCF));
+                            AsuraRSCF RSCF = (AsuraRSCF)Marshal.PtrToStructure(pinnedPacket.AddrOfPinnedObject(), typeof(AsuraRSCF));
                             pinnedPacket.Free();
 
                             // The chunk size counts from the signature, so the name length is what

@@ -140,9 +140,7 @@ public class Vector2F {
 	// Reflect a vector based on a vertex and a normal.
 	public static Vector2F Reflect(Vector2F I, Vector2F N) {
 		// D = I - 2 * (N DOT I) * N
-		Vector2F result = new Vector2F();
-		result = I - N * N.DotProduct(I) * 2;
-		return result;
+		return I - N * N.DotProduct(I) * 2;
 	} // Reflect
 
 	// Normalize vector by dividing by its length

@@ -164,7 +164,7 @@ namespace Framework
 			header.lHeaderTag2		= 1163280727;// WAVE"
 			header.lHeaderTag3		= 544501094; // "fmt"
 			header.lFMTSize			= 16;
-			header.iWAVEFileEncodingTag= (Int16)1; 
+			header.iWAVEFileEncodingTag= 1; 
 			header.iChannels		= (Int16)numChannels; 
 			header.lSampleRate		= (int)samplesPerSecond; 
 			header.iBitsSample		= (Int16)bitsPerSample; 
